@@ -1,0 +1,396 @@
+using System;
+using System.Drawing;
+using System.Collections;
+using System.Windows.Forms;
+using Microsoft.DirectX;
+using Microsoft.DirectX.DirectDraw;
+// Be sure to add a reference to System.Drawing.dll
+
+namespace GenericGraph
+{
+	/// <summary>
+	/// Plots GLine series onto a panel through an offscreen DirectDraw surface that is then copied
+	/// to the primary surface. Call SetPanel, SetSize and AddLine before Draw.
+	/// </summary>
+	public class GGraph
+	{
+		private Device draw=null;
+		private SurfaceDescription description;
+		private SurfaceDescription description2;
+		private Surface primary=null;
+		private Surface offscreen=null;
+		private Clipper clip=null;
+		private Panel panel;
+		private Rectangle destination=new Rectangle();
+		private Size size;	
+		private Font font=null;
+		private Font font2=null;
+		private Font fontRot=null;
+		public Color BackgroundColor;
+		public Color ForeColor;
+		public ArrayList listLines;
+		public enum Modes {XY,X};
+		public Modes Mode;
+		private bool negative=false;
+		public string xlabel=String.Empty;
+		public string ylabel=String.Empty;
+		public string title=String.Empty;
+		// Is this an fft plot
+		public bool bFFT=false;
+		// Constructor
+		public GGraph()
+		{
+			panel=null;
+			BackgroundColor = Color.Black;
+			ForeColor = Color.Red;
+			listLines = new ArrayList();
+			Mode = Modes.X;
+		}
+		// Sets a panel to draw that panel. panelDraw is the panel
+		// to draw
+		public void SetPanel(Panel panelDraw)
+		{
+			panel=panelDraw;
+			draw = new Device();
+			draw.SetCooperativeLevel(panel, 
+				CooperativeLevelFlags.Normal);
+			SetDescriptions();
+			CreateSurfaces();
+
+		}
+		// Sets the size of the window to draw in panelDraw.  Anything greater
+		// will be cut off.  Starts in point 0,0 and goes to the size given
+		public void SetSize(Size s)
+		{
+			size = s;
+		}
+		// Sets descriptions for the surface
+		private void SetDescriptions()
+		{
+			description = new SurfaceDescription();
+			description.SurfaceCaps.PrimarySurface = true;
+			description2 = new SurfaceDescription();
+			description2.SurfaceCaps.OffScreenPlain = true;
+			// The buffer takes the panel size at SetPanel time. Drawing uses the current panel
+			// size, so call SetPanel again after a resize.
+			description2.Height = panel.Height;
+			description2.Width = panel.Width;
+		}
+		private void CreateSurfaces()
+		{
+			try
+			{
+				// Do this or else GDI draws won't show
+				if (primary!=null)primary.Dispose();				
+				// Primary Surface
+				primary = new Surface(description, draw);
+				// Clipping window - draw to primary.
+				clip = new Clipper(draw);
+				clip.Window = panel;
+				primary.Clipper = clip;
+				offscreen = new Surface(description2, draw);
+			}
+			catch(Exception)
+			{
+			}
+		}
+		// Call this first, then Draw
+		// Draws the graph to the offscreen surface
+		public void DisplayOffscreen(Point l)
+		{
+			// Copies the existing offscreen buffer to the panel without redrawing it. Draw must
+			// have filled the buffer first.
+			destination = new Rectangle(l,size);
+			try
+			{
+				if (primary==null)return;
+				else if (offscreen != null)
+					primary.Draw(destination,offscreen,
+						DrawFlags.Wait);
+			}
+			catch(Exception)
+			{
+				CreateSurfaces();
+			}
+		}
+		// Draw the screen
+		// This is the draw method to use to draw the screen
+		public void Draw(Point l)
+		{
+			// Cleared on every draw because FindMaxY sets it again once any counted point is below
+			// zero. This decides whether the zero line sits at the bottom or in the middle.
+			negative=false;
+			try
+			{
+				IntPtr myhandle;
+				// If we don't have a primary surface, return
+				if (null==primary)return;
+				// Uses the size from SetSize. Without that call the rectangle is empty.
+				destination = new Rectangle(l,size);
+				if (font!=null)font.Dispose();
+				if (font2!=null)font2.Dispose();
+				if (fontRot!=null)fontRot.Dispose();
+				// Create a new font
+				font=new Font("Arial",panel.Height/32, FontStyle.Bold);
+				font2=new Font("Arial",panel.Height/20, FontStyle.Bold);
+				if (description!=null)
+				{
+					myhandle = font.ToHfont();
+					offscreen.FontHandle = myhandle;
+					offscreen.ColorFill(BackgroundColor);
+					myhandle = font.ToHfont();
+					offscreen.FontHandle = myhandle;
+					offscreen.ForeColor = ForeColor;
+					// Draw the title and xlabel
+					offscreen.DrawText(panel.Width/2-10,10,
+						title, false);
+					offscreen.DrawText(panel.Width/2-10,panel.Height-15,
+						xlabel, false);
+					// Draw two lines, the axises
+					offscreen.DrawLine(20,10,20,panel.Height-20);
+					offscreen.DrawLine(20,panel.Height-20,
+						panel.Width-12,panel.Height-20);
+					// Only draw if there are lines
+					if (listLines.Count>0)
+					{
+						// Draw to the surface depending on the mode we are in
+						if (Mode == Modes.X)
+							DrawXGraph();
+						else
+							DrawXYGraph();
+					}
+				}
+				// Draw the offscreen surface to the primary, cleanly causing no flicker
+				primary.Draw(destination,offscreen,
+					DrawFlags.Wait);
+			}
+			catch(SurfaceLostException)
+			{
+				// Only lost surfaces are rebuilt here. Any other exception reaches the caller.
+				CreateSurfaces();
+			}
+		}
+
+		// Draws a graph where x is the mode and there are several
+		// y-values for each
+		private void DrawXGraph()
+		{
+			IntPtr myhandle = font.ToHfont();
+			offscreen.FontHandle = myhandle;
+			int maxx = FindMaxX();
+			double heightpp=0;
+			// Scale the number of pixels to mulitply y-val by, in order to
+			// fit points in screen
+			double distpp = (panel.Width-32)/(double)maxx;
+			double lastx=0;
+			double maxy = FindMaxY();
+			// With negative values the range is split in two so zero sits mid-panel. For example,
+			// a height of 440 and maxy of 50 give 400/100 = 4 pixels per unit, against 8 when all
+			// values are positive.
+			if (!negative)
+				heightpp = (panel.Height-40)/(double)maxy;
+			else
+				heightpp = (panel.Height-40)/(2*(double)maxy);
+			if (!negative)
+			{
+				// Draw the number on the left
+				offscreen.DrawText(1,(int)(panel.Height-20-heightpp*maxy),
+					maxy.ToString("#####.0"),false);
+				// Draw a tick
+				offscreen.DrawLine(12,(int)(panel.Height-20-heightpp*maxy),
+					20,(int)(panel.Height-20-heightpp*maxy));
+				offscreen.DrawText(1,panel.Height-20,"0",false);
+				offscreen.DrawLine(12,panel.Height-20,20,panel.Height-20);
+			}
+			else
+			{
+				// Draw the number on the left
+				offscreen.DrawText(1,(int)((panel.Height-20)/2-heightpp*maxy),
+					maxy.ToString("#####.0"),false);
+				// Draw a tick
+				offscreen.DrawLine(12,(int)((panel.Height-20)/2-heightpp*maxy),
+					20,(int)((panel.Height-20)/2-heightpp*maxy));
+				offscreen.DrawText(1,panel.Height-20,"-"+maxy.ToString("####.0"),false);
+				// Draw a tick
+				offscreen.DrawLine(12,(int)(((panel.Height-20)/2)-heightpp*-1*maxy),
+					20,(int)(((panel.Height-20)/2)-heightpp*-1*maxy));
+				offscreen.DrawText(1,(panel.Height-20)/2,"0",false);
+				offscreen.DrawLine(12,(panel.Height-20)/2,
+					20,(panel.Height-20)/2);
+			}
+			// Starting points
+			double lastureal=20;
+			double lastuimag=0;
+			// Starting point for the ticks
+			int nextb=1000;
+			double pow2=1;
+			int count=0;
+			bool bDrawn=false;
+			// Go through each point in each GLine
+			// Each GLine has a list of points and a color
+			foreach (GLine gline in listLines)
+			{
+				// Resetting to 0 makes the check before DrawLine skip the first point of each
+				// line, so a line is never joined to the end of the previous one.
+				lastureal=0;
+				lastuimag=0;
+				nextb=1000;
+				// Starting point at the bottom left
+				lastx=0;
+				// Set the foreground color for this set of points
+				offscreen.ForeColor = gline.ForeColor;
+				foreach (double ureal in gline.listPts)
+				{
+					// Not reset per line, so tick and label positions continue counting across all
+					// lines.
+					count++;
+					// Do the points calculation here
+					double uotreal=0,uotimag=0;
+
+					double ordinatereal = lastx+20;
+					// Scale the y points by multiplying by the height per point
+					double abscissareal=0, abscissaimag=0;
+					abscissareal = ureal;
+					// Values smaller than 0.2 in magnitude are drawn flat on the zero line.
+					if (Math.Abs(abscissareal)<.2)
+						abscissareal=0;
+					if (!negative)
+						uotreal = panel.Height-20-heightpp*abscissareal;
+					else
+						uotreal = (panel.Height-20)/2-heightpp*abscissareal;					
+					// Draw the line if the points aren't the same as the last time
+					// Used in cases like when there are multiple lines and I switch colors,
+					// and need the points to stop and start again, can cause noise
+
+					// Draw the line; if lastureal is not positive, no point
+					if ((int)lastureal!=(int)ordinatereal || (int)lastuimag!=(int)uotreal)
+					{
+						if (lastureal>0)
+							offscreen.DrawLine((int)lastureal, (int)lastuimag, (int)ordinatereal, (int)uotreal);
+					}
+					// Count is the number on the axis
+					int drawcount=count;
+					if (bFFT)
+					{
+						drawcount = (int)(drawcount/(double)pow2*1000);
+						drawcount=0;
+					}
+					// Draw a tick if the count is at that point
+					if (drawcount*8>5000 || bDrawn)
+					{
+						// Vertical grid lines are drawn only when more than one line is plotted.
+						if (listLines.Count>1)
+							offscreen.DrawLine((int)(ordinatereal),panel.Height-18,
+								(int)(ordinatereal),0);
+						bDrawn=true;
+					}
+					// Draw the count value when it reaches the next mark
+					if (drawcount>=nextb)
+					{
+						offscreen.DrawLine((int)lastureal,(int)lastuimag,(int)ordinatereal,
+							(int)lastuimag+20);
+						if (!bFFT)
+							offscreen.DrawText((int)lastx,panel.Height-15,drawcount.ToString(),false);
+						else
+						{
+							offscreen.DrawText((int)lastx,panel.Height-15,drawcount.ToString(),false);
+						}
+						// Labels appear at counts 1000, 2000, 4000 and so on, doubling each time.
+						nextb*=2;
+					}
+					// Next, set new starting points
+					lastureal=ordinatereal;
+					lastx = lastx+distpp;
+					lastuimag=uotreal;
+				}
+			}
+		}
+		// Draws a graph where an x and y coordinate is given for each point on
+		// the graph.  Some modifications are necessary for text placement
+		private void DrawXYGraph()
+		{
+		}
+		// Find the greatest value
+		private double FindMaxY()
+		{
+			double max=0;
+			int count=0;
+			int i=0;
+			foreach (GLine gline in listLines)
+			{
+				foreach (double ureal in gline.listPts)
+				{
+					// The count runs across all lines, so only the first 200 points in total are
+					// scanned, not 200 per line. Later points can go beyond the chosen scale.
+					count++;
+					// Only 200 points for now
+					if (count<=200)
+					{
+						if (Math.Abs(ureal)>max)
+						{
+							max = Math.Abs(ureal);
+							i = count;
+						}
+						if (ureal < 0)
+							negative=true;
+					}
+				}
+			}
+			return max;
+		}
+		// Finds the most points held in all the listLines
+		private int FindMaxX()
+		{
+			int i=0;
+			foreach (GLine gline in listLines)
+			{
+				if (gline.listPts.Count>i)
+					i=gline.listPts.Count;
+			}
+			return i;
+		}
+
+		// Add a point to this line
+		public void AddPoint(int line, double x)
+		{
+			((GLine)listLines[line]).listPts.Add(x);
+		}
+		// Add a point to line 0.
+		public void AddPoint(double x)
+		{
+			// Does nothing when no line exists. The indexed overload throws for a line index that
+			// does not exist.
+			if (listLines.Count>0)((GLine)listLines[0]).listPts.Add(x);
+		}
+		// Add a line to the list of lines and set the forecolor of that line
+		public void AddLine(Color c)
+		{
+			GLine gl = new GLine();
+			gl.ForeColor=c;
+			listLines.Add(gl);
+		}
+		// Clears the data
+		public void ClearPtList()
+		{
+			foreach (GLine gl in listLines)
+			{
+				gl.listPts.Clear();
+			}
+			// Removes the lines themselves as well, so AddLine must be called again before adding
+			// points.
+			listLines.Clear();
+		}
+	}
+	public class GLine
+	{
+		public ArrayList listPts;
+		public Color ForeColor;
+		// Constructor
+		public GLine()
+		{
+			listPts = new ArrayList();
+			ForeColor = Color.White;
+		}
+
+	}
+}
