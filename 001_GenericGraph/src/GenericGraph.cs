@@ -309,6 +309,39 @@ namespace GenericGraph
 		// the graph.  Some modifications are necessary for text placement
 		private void DrawXYGraph()
 		{
+			// Each GLine holds x and y in turn.  Both are scaled as DrawXGraph scales y:
+			// from the axis, or from the middle when a value is negative
+			double maxx=0, maxy=0;
+			bool negx=false, negy=false;
+			foreach (GLine gline in listLines)
+			{
+				for (int i=0;i+1<gline.listPts.Count;i+=2)
+				{
+					double x=(double)gline.listPts[i], y=(double)gline.listPts[i+1];
+					maxx = Math.Max(maxx,Math.Abs(x));
+					maxy = Math.Max(maxy,Math.Abs(y));
+					if (x<0) negx=true;
+					if (y<0) negy=true;
+				}
+			}
+			double widthpp = (panel.Width-32)/(negx ? 2*maxx : maxx);
+			double heightpp = (panel.Height-40)/(negy ? 2*maxy : maxy);
+			double x0 = negx ? 20+(panel.Width-32)/2 : 20;
+			double y0 = negy ? (panel.Height-20)/2 : panel.Height-20;
+			// Draw the largest y on the left and the largest x under the axis
+			offscreen.DrawText(1,(int)(y0-heightpp*maxy),maxy.ToString("#####.0"),false);
+			offscreen.DrawText((int)(x0+widthpp*maxx)-20,panel.Height-15,maxx.ToString("#####.0"),false);
+			foreach (GLine gline in listLines)
+			{
+				offscreen.ForeColor = gline.ForeColor;
+				for (int i=2;i+1<gline.listPts.Count;i+=2)
+				{
+					offscreen.DrawLine((int)(x0+widthpp*(double)gline.listPts[i-2]),
+						(int)(y0-heightpp*(double)gline.listPts[i-1]),
+						(int)(x0+widthpp*(double)gline.listPts[i]),
+						(int)(y0-heightpp*(double)gline.listPts[i+1]));
+				}
+			}
 		}
 		// Find the greatest value
 		private double FindMaxY()
