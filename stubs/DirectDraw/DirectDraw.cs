@@ -119,8 +119,11 @@ namespace Microsoft.DirectX.DirectDraw
 				return;
 			using (Graphics g = Graphics.FromImage(bitmap))
 			using (Pen pen = new Pen(ForeColor))
+			{
+				g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
 				g.DrawLine(pen, (float)(x1 + t0 * dx), (float)(y1 + t0 * dy),
 					(float)(x1 + t1 * dx), (float)(y1 + t1 * dy));
+			}
 		}
 
 		public void Draw(Rectangle destination, Surface source, DrawFlags flags)

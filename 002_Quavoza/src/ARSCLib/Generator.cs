@@ -574,7 +574,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('a');
 			wrtr.Write((int)dLen);
 			int output;
-			int Len = (int)(msLeft.Length / 4)-1;
+			int Len = (int)(msLeft.Length / 4);
 			for(int i=0;i<Len;i++)
 			{
 				y = readL.ReadInt32();
@@ -704,7 +704,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('t');
 			wrtr.Write('a');
 			wrtr.Write((int)dLen);
-			int Len = (int)(ms.Length / 4)-1;
+			int Len = (int)(ms.Length / 4);
 			MemoryStream msTemp = new MemoryStream(Len);
 			BinaryWriter bwTemp = new BinaryWriter(msTemp);
 			for(int i=0;i<Len;i++)
