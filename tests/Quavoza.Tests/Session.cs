@@ -23,6 +23,7 @@ namespace Quavoza.Tests
 			Directory.CreateDirectory(Source);
 			Directory.CreateDirectory(Dest);
 			Prd = Path.Combine(Dir, "test.prd");
+			Main = new MainMenu();
 		}
 
 		/// <summary>Writes the .prd (folders, then the lines given) and selects it, as DefSelect does.</summary>
@@ -30,18 +31,24 @@ namespace Quavoza.Tests
 		{
 			File.WriteAllText(Prd, "% test session\nSourceFolder: " + Source + "\nDestinationFolder: " + Dest + "\n"
 				+ string.Join("\n", lines) + "\n");
-			if (Main == null)
-				Main = new MainMenu();
 			Ui.Set(Main, "DefFile", new FileInfo(Prd));
 			Ui.Call(Main, "ParseDefFile");
 		}
 
+		/// <summary>Fills the Subject Data dialog from the menu.</summary>
 		public void Subject(string name)
 		{
-			SubjectData sd = Ui.Get<SubjectData>(Main, "sd");
-			sd.txtName.Text = name;
-			sd.txtGroup.Text = "group1";
-			sd.txtID.Text = "id7";
+			Func<Form, DialogResult> answer = Dialogs.Answer;
+			Dialogs.Answer = f =>
+			{
+				SubjectData sd = (SubjectData)f;
+				sd.txtName.Text = name;
+				sd.txtGroup.Text = "group1";
+				sd.txtID.Text = "id7";
+				return DialogResult.OK;
+			};
+			Ui.Call(Main, "menuSubjectData_Click", null, EventArgs.Empty);
+			Dialogs.Answer = answer;
 		}
 
 		public void Toolbar(string button)

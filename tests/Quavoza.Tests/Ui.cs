@@ -31,7 +31,8 @@ namespace Quavoza.Tests
 					if (!f.Modal || !f.Visible || !seen.Add(f))
 						continue;
 					FieldInfo text = f.GetType().GetField("msgbox_text", Ui.All);
-					Said.Add(text != null ? (string)text.GetValue(f) : f.Text);
+					if (text != null)
+						Said.Add((string)text.GetValue(f));
 					DialogResult r = Answer(f);
 					if (r != DialogResult.None)
 						f.DialogResult = r;

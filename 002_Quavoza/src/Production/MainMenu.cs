@@ -2115,8 +2115,9 @@ namespace Quavoza.Production
             else
             {
                 txtResponse.BackColor = Color.White;
-                if (sw != null)
-                    sw.Write("\t\t" + txtResponse.Text);
+                if (txtResponse.Enabled)
+                    if (sw != null)
+                        sw.Write("\t\t" + txtResponse.Text);
 
                 if (sw != null)
                     sw.Write("\t\t Confirm \t\t" + nRepeatCount.ToString());
