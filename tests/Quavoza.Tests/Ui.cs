@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Quavoza.ARSCLib;
 using Xunit;
 
@@ -82,6 +84,25 @@ namespace Quavoza.Tests
 				Application.DoEvents();
 				System.Threading.Thread.Sleep(10);
 			}
+		}
+
+		/// <summary>Writes a game file with pictures of its own, as ValidateGames reads them.</summary>
+		public static void GameFile(string dir, string name, string type, int pictures)
+		{
+			string text = type + "  ; the game\n";
+			for (int i = 0; i < pictures; i++)
+			{
+				string picture = Path.Combine(dir, name + i + ".png");
+				using (Bitmap b = new Bitmap(8, 8))
+					b.Save(picture);
+				text += picture + " ; picture " + i + "\n";
+			}
+			File.WriteAllText(Path.Combine(dir, name + ".txt"), text);
+		}
+
+		public static void Calibration(string db)
+		{
+			Registry.CurrentUser.CreateSubKey("HAL").CreateSubKey("ProductionCal").SetValue("CalDb", db);
 		}
 
 		public static string TempDir()

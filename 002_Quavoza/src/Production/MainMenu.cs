@@ -1417,7 +1417,7 @@ namespace Quavoza.Production
 			{
 				if(sc.Open)	sc.CloseSoundCard();
 
-				if(sw != null)	sw.Dispose();
+				if(sw != null)	{ sw.Dispose(); sw = null; }
 				//Alert the User
 				MessageBox.Show(ex.Message);
 			}
