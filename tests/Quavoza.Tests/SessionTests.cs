@@ -156,6 +156,7 @@ namespace Quavoza.Tests
 				Ui.Click(s.Main, "btnContinue");
 				Ui.Click(s.Main, "btnContinue");
 				Assert.Equal("Complete", Ui.Get<Button>(s.Main, "btnContinue").Text);
+				Assert.False(Ui.Get<Button>(s.Main, "btnRepeat").Enabled);
 
 				Assert.Equal(new[] { stims[0] + "\t\t 1", stims[1] + "\t\tcat\t\t Confirm \t\t0", stims[2] + "\t\t 0",
 					stims[2] + "\t\tdog\t\t Not Sure \t\t1", stims[3], "" }, Lines(s.Log("ab")).Skip(7));
@@ -188,8 +189,10 @@ namespace Quavoza.Tests
 				Ui.Click(s.Main, "btnContinue");
 				Assert.False(File.Exists(Path.Combine(s.Responses("ab"), stims[2].Replace(".wav", "_ab1.wav"))));
 				Assert.Equal(stims.Concat(new[] { stims[2] }), Ui.Get<ArrayList>(s.Main, "listStims").Cast<FileInfo>().Select(f => f.Name));
-				Ui.Click(s.Main, "btnContinue");
+				Ui.Click(s.Main, "btnRepeat");
 				Assert.InRange(response(2).Count(v => v != 0) / 2, 43900, 44100);
+				Ui.Click(s.Main, "btnContinue");
+				Assert.True(File.Exists(Path.Combine(s.Responses("ab"), stims[2].Replace(".wav", "_ab2.wav"))));
 			}
 		}
 

@@ -1951,6 +1951,8 @@ namespace Quavoza.Production
 		private void btnRepeat_Click(object sender, System.EventArgs e)
 		{
 			nRepeatCount++;
+			if(!sc.Open)
+				sc.OpenSoundCard();
 			Run();
 		}
 
@@ -1966,6 +1968,7 @@ namespace Quavoza.Production
 			{
 				sc.CloseSoundCard();
 				btnContinue.Text = "Complete";
+				btnRepeat.Enabled = false;
 				bRunning = false;
 
 				if(sw != null)
