@@ -72,10 +72,14 @@ namespace StarGame
 			base.OnPaint(e);
 			Graphics g = e.Graphics;
 			Rectangle room = new Rectangle(0, 0, ClientSize.Width, ClientSize.Height - progress.Height);
+			if (game != null)
+				PaintGame(g, room);
 			if (ShowPoints)
 				g.DrawString("Points: " + points, Font, Brushes.Yellow, 4, 4);
-			if (game == null)
-				return;
+		}
+
+		private void PaintGame(Graphics g, Rectangle room)
+		{
 			Image picture = (Image)game.Pictures[0];
 			switch (game.Type)
 			{
@@ -100,6 +104,7 @@ namespace StarGame
 					g.DrawImage(picture, room);
 					g.SetClip(new Rectangle(0, 0, room.Width * game.Progress / Game.Strips, room.Height));
 					g.DrawImage((Image)game.Pictures[1], room);
+					g.ResetClip();
 					break;
 			}
 		}
