@@ -79,6 +79,25 @@ namespace Quavoza.Tests
 				Assert.Equal(new[] { "Please enter the subjects name or initials!", "No source folder, or folder not found!" }, s.Dialogs.Said);
 			}
 		}
+
+		[Fact]
+		public void EachStartWritesIntoTheSubjectFolderOfTheDefinition()
+		{
+			using (Session s = new Session())
+			{
+				Ui.Tone(Path.Combine(s.Source, "word1.wav"), 8000, 100);
+				s.Define("AmplificationType: rms", "PresentationLevel: 60", "NumOfPresentations: 1", "TimeToRecord: 300");
+				s.Subject("ab");
+				s.Toolbar("toolBarStart");
+				s.Toolbar("toolBarStart");
+				Assert.Equal(new[] { "Ready when you are...", "Starting new session. Are you sure?",
+					"Destination folder already exists.\r\nData could be overwritten.  Continue?", "Ready when you are..." }, s.Dialogs.Said);
+				Assert.Equal(new[] { "word1_ab1.wav", "word1_ab2.wav" }, Directory.GetFiles(s.Responses("ab"), "*.wav").Select(Path.GetFileName).OrderBy(n => n));
+				Assert.Equal(2, Lines(s.Log("ab")).Count(l => l == "ab"));
+				Assert.Equal(new[] { s.Responses("ab") }, Directory.GetDirectories(s.Dest, "*", SearchOption.AllDirectories));
+			}
+		}
+
 		[Fact]
 		public void NoiseLeadsThePeakLevelStimulusAndTheResponseFollowsIt()
 		{

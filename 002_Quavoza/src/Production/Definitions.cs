@@ -11,6 +11,7 @@ namespace Quavoza.Production
 	{
 		public DirectoryInfo source = null;
 		public DirectoryInfo dest = null;
+		public DirectoryInfo destFolder = null;
 		public DirectoryInfo games = null;
 		public string AmpType = "";
 		public string mfile = "";

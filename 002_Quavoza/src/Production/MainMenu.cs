@@ -1049,7 +1049,7 @@ namespace Quavoza.Production
 					def.source = new DirectoryInfo(Value);
 					break;
 				case "destinationfolder":
-					def.dest = new DirectoryInfo(Value);
+					def.dest = def.destFolder = new DirectoryInfo(Value);
 					break;
 				case "amplificationtype":
 					def.AmpType = Value;
@@ -1742,15 +1742,13 @@ namespace Quavoza.Production
 				if(!def.source.Exists)
 					throw new Exception("No source folder, or folder not found!");
 
-				if(def.dest == null)
+				if(def.destFolder == null)
 					throw new Exception("No destination folder, or folder not found!");
-				if(!def.dest.Exists)
+				if(!def.destFolder.Exists)
 					throw new Exception("No destination folder, or folder not found!");
 
-                // From here def.dest points at a per-subject subfolder. A second run with the same
-                // definition nests another subject folder inside it, because def.dest is not reset
-                // from the file.
-                def.dest = new DirectoryInfo(def.dest.FullName + "\\" + sd.txtName.Text);
+                // From here def.dest points at the subject's folder in the definition's folder.
+                def.dest = new DirectoryInfo(def.destFolder.FullName + "\\" + sd.txtName.Text);
                 if (def.dest.Exists)
                 {
 					dr = MessageBox.Show("Destination folder already exists.\r\nData could be overwritten.  Continue?",
