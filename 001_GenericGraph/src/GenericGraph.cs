@@ -26,6 +26,8 @@ namespace GenericGraph
 		private Font font=null;
 		private Font font2=null;
 		private Font fontRot=null;
+		// The GDI font last made by ToHfont
+		private IntPtr hfont=IntPtr.Zero;
 		public Color BackgroundColor;
 		public Color ForeColor;
 		public ArrayList listLines;
@@ -45,6 +47,17 @@ namespace GenericGraph
 			ForeColor = Color.Red;
 			listLines = new ArrayList();
 			Mode = Modes.X;
+		}
+		[System.Runtime.InteropServices.DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+		// On Windows Font.ToHfont makes a new GDI font each time, so the one it replaces is
+		// deleted here.  Mono gives the font's own handle, which the font frees
+		private IntPtr ToHfont(Font f)
+		{
+			if (hfont!=IntPtr.Zero && Environment.OSVersion.Platform==PlatformID.Win32NT)
+				DeleteObject(hfont);
+			hfont = f.ToHfont();
+			return hfont;
 		}
 		// Sets a panel to draw that panel. panelDraw is the panel
 		// to draw
@@ -135,10 +148,10 @@ namespace GenericGraph
 				font2=new Font("Arial",panel.Height/20, FontStyle.Bold);
 				if (description!=null)
 				{
-					myhandle = font.ToHfont();
+					myhandle = ToHfont(font);
 					offscreen.FontHandle = myhandle;
 					offscreen.ColorFill(BackgroundColor);
-					myhandle = font.ToHfont();
+					myhandle = ToHfont(font);
 					offscreen.FontHandle = myhandle;
 					offscreen.ForeColor = ForeColor;
 					// Draw the title and xlabel
@@ -175,7 +188,7 @@ namespace GenericGraph
 		// y-values for each
 		private void DrawXGraph()
 		{
-			IntPtr myhandle = font.ToHfont();
+			IntPtr myhandle = ToHfont(font);
 			offscreen.FontHandle = myhandle;
 			int maxx = FindMaxX();
 			double heightpp=0;
@@ -186,8 +199,10 @@ namespace GenericGraph
 			double maxy = FindMaxY();
 			// With negative values the range is split in two so zero sits mid-panel. For example,
 			// a height of 440 and maxy of 50 give 400/100 = 4 pixels per unit, against 8 when all
-			// values are positive.
-			if (!negative)
+			// values are positive.  When every value is zero the height stays 0 and the line is flat.
+			if (maxy==0)
+				heightpp=0;
+			else if (!negative)
 				heightpp = (panel.Height-40)/(double)maxy;
 			else
 				heightpp = (panel.Height-40)/(2*(double)maxy);
@@ -275,10 +290,10 @@ namespace GenericGraph
 						drawcount = (int)(drawcount/(double)pow2*1000);
 						drawcount=0;
 					}
-					// Draw a tick if the count is at that point
-					if (drawcount*8>5000 || bDrawn)
+					// Draw a tick once the count passes that point
+					if (drawcount*8>5000 && !bDrawn)
 					{
-						// Vertical grid lines are drawn only when more than one line is plotted.
+						// The grid line is drawn only when more than one line is plotted.
 						if (listLines.Count>1)
 							offscreen.DrawLine((int)(ordinatereal),panel.Height-18,
 								(int)(ordinatereal),0);
@@ -324,8 +339,8 @@ namespace GenericGraph
 					if (y<0) negy=true;
 				}
 			}
-			double widthpp = (panel.Width-32)/(negx ? 2*maxx : maxx);
-			double heightpp = (panel.Height-40)/(negy ? 2*maxy : maxy);
+			double widthpp = maxx==0 ? 0 : (panel.Width-32)/(negx ? 2*maxx : maxx);
+			double heightpp = maxy==0 ? 0 : (panel.Height-40)/(negy ? 2*maxy : maxy);
 			double x0 = negx ? 20+(panel.Width-32)/2 : 20;
 			double y0 = negy ? (panel.Height-20)/2 : panel.Height-20;
 			// Draw the largest y on the left and the largest x under the axis

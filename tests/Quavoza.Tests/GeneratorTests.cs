@@ -8,7 +8,7 @@ namespace Quavoza.Tests
 {
 	public class GeneratorTests
 	{
-		static readonly int[] Left = { 1000, -2000, 3000, -4000, 5000 };
+		static readonly int[] Left = { 32767, -2000, 3000, -4000, 5000 };
 		static readonly int[] Right = { -700, 800, -900, 1000, -1100 };
 
 		[Theory]
@@ -28,7 +28,7 @@ namespace Quavoza.Tests
 			{
 				foreach (int v in channels == 1 ? new[] { Left[i] } : new[] { Left[i], Right[i] })
 				{
-					byte[] b = tag == 3 ? BitConverter.GetBytes(v / 32768f) : BitConverter.GetBytes(v);
+					byte[] b = tag == 3 ? BitConverter.GetBytes(v / 32767f) : BitConverter.GetBytes(v);
 					data.Write(b, 0, width);
 				}
 			}
@@ -37,7 +37,8 @@ namespace Quavoza.Tests
 			int[] s = Ui.Load(path);
 			File.Delete(path);
 
-			Func<int, int> to32 = v => tag == 3 ? (int)(2147483647.0f * (v / 32768f))
+			// A float sample of 1.0 is full scale.
+			Func<int, int> to32 = v => tag == 3 ? (int)(2147483647.0 * (v / 32767f))
 				: bits == 16 ? (int)(v / 32767.0 * 2147483647) : bits == 24 ? (int)(v / 8388607.0 * 2147483647) : v;
 			int n = s.Length / 2;
 			Assert.InRange(n, Left.Length - 1, Left.Length);
@@ -45,13 +46,23 @@ namespace Quavoza.Tests
 			Assert.Equal((channels == 1 ? Left : Right).Take(n).Select(to32), s.Skip(n));
 		}
 
-		[Fact]
-		public void AnEightBitFileDoesNotLoad()
+		[Theory]
+		[InlineData(1, 8, 1, 0)]
+		[InlineData(1, 24, 6, 10)]
+		[InlineData(1, 32, 8, 12)]
+		[InlineData(3, 32, 8, 12)]
+		public void AnEightBitOrCutShortFileDoesNotLoad(int tag, int bits, int align, int cut)
 		{
 			string path = Path.GetTempFileName();
-			Ui.Wave(path, 1, 1, 8, 1, 16, new byte[] { 1, 2, 3, 4 });
+			Ui.Wave(path, tag, align * 8 / bits, bits, align, 16, new byte[align * 5]);
+			using (FileStream fs = File.OpenWrite(path))
+				fs.SetLength(fs.Length - cut);
 			MemoryStream ms;
-			Assert.False(new Generator().WaveFile(path, out ms));
+			using (Dialogs d = new Dialogs())
+			{
+				Assert.False(new Generator().WaveFile(path, out ms));
+				Assert.Equal(cut > 0 ? 1 : 0, d.Said.Count);
+			}
 			File.Delete(path);
 		}
 
@@ -77,7 +88,11 @@ namespace Quavoza.Tests
 			else
 				g.WriteMono16BitWave(f, tone);
 			int[] s = Ui.Load(f.FullName);
+			byte[] file = File.ReadAllBytes(f.FullName);
 			f.Delete();
+			// The RIFF and data sizes are those of the file.
+			Assert.Equal(file.Length - 8, BitConverter.ToInt32(file, 4));
+			Assert.Equal(file.Length - 44, BitConverter.ToInt32(file, 40));
 
 			int n = s.Length / 2;
 			Assert.InRange(n, left.Length - 1, left.Length);

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using GenericGraph;
 using Xunit;
@@ -10,8 +11,13 @@ namespace Quavoza.Tests
 	{
 		const int W = 400, H = 200;
 
-		/// <summary>Draws the lines on a shown panel and returns GGraph's off-screen surface.</summary>
 		static Bitmap Plot(GGraph.Modes mode, Color color, params double[] points)
+		{
+			return Plot(mode, new[] { color }, points);
+		}
+
+		/// <summary>Draws a line of the points in each colour on a shown panel and returns GGraph's off-screen surface.</summary>
+		static Bitmap Plot(GGraph.Modes mode, Color[] colors, double[] points)
 		{
 			using (Form form = new Form())
 			{
@@ -24,9 +30,12 @@ namespace Quavoza.Tests
 				g.SetSize(panel.Size);
 				g.Mode = mode;
 				g.ClearPtList();
-				g.AddLine(color);
-				foreach (double p in points)
-					g.AddPoint(p);
+				for (int l = 0; l < colors.Length; l++)
+				{
+					g.AddLine(colors[l]);
+					foreach (double p in points)
+						g.AddPoint(l, p);
+				}
 				g.Draw(form.PointToScreen(panel.Location));
 				g.DisplayOffscreen(form.PointToScreen(panel.Location));
 				return (Bitmap)Ui.Get<Bitmap>(Ui.Get<object>(g, "offscreen"), "bitmap").Clone();
@@ -52,6 +61,16 @@ namespace Quavoza.Tests
 			// 5 reaches 10 pixels from the top; -5 as far below the middle, (H - 20) / 2.
 			Assert.True(Near(b, 20 + (W - 32) / 2, 10, Color.Blue));
 			Assert.True(Near(b, 20 + (W - 32) / 2, H - 30, Color.Blue));
+		}
+
+		[Fact]
+		public void ZerosDrawAFlatLineAndTwoLinesOneGridLine()
+		{
+			Assert.True(Near(Plot(GGraph.Modes.X, Color.Blue, new double[50]), W / 2, H - 20, Color.Blue));
+			Assert.True(Near(Plot(GGraph.Modes.XY, Color.Blue, 0, 0, 10, 0), W / 2, H - 20, Color.Blue));
+			// 800 points in all: one grid line past the 625th, and no more.
+			Bitmap b = Plot(GGraph.Modes.X, new[] { Color.Blue, Color.Green }, new double[400]);
+			Assert.Equal(1, Enumerable.Range(21, W - 40).Count(x => b.GetPixel(x, H / 2).ToArgb() == Color.Green.ToArgb()));
 		}
 
 		[Fact]

@@ -38,7 +38,8 @@ namespace Quavoza.Tests
 				Assert.Equal(new object[] { "stars", "missing" }, d.listGames.ToArray());
 				Assert.Equal(new object[] { "peak", "halve", s.Dir + "/noise.wav" }, new object[] { d.AmpType, d.mfile, d.noiseFile });
 				Assert.Equal(new[] { 65, 2, 3000, 32, 50, 500 }, new[] { d.Level, d.Reps, d.milliseconds, d.WriteBits, d.noiseLevel, d.noiseOffset });
-				Assert.True(d.bGames && d.bRandomizeStim && d.bRandomizeFeedback && d.bAppendToOriginal && d.bPrefixNumToResponseFile && d.bPlayLRPair);
+				// A feedback file is missing, so games are off.
+				Assert.True(!d.bGames && d.bRandomizeStim && d.bRandomizeFeedback && d.bAppendToOriginal && d.bPrefixNumToResponseFile && d.bPlayLRPair);
 				Assert.Equal("MFile: halve", Ui.Get<StatusBarPanel>(s.Main, "statusBarMFile").Text);
 				Assert.Equal(new[] { "Unable to find Parameter colour!", "Feedback file " + games + "missing.txt does not exist!" }, s.Dialogs.Said);
 			}
@@ -212,6 +213,10 @@ namespace Quavoza.Tests
 				Assert.InRange(response(2).Count(v => v != 0) / 2, 43900, 44100);
 				Ui.Click(s.Main, "btnContinue");
 				Assert.True(File.Exists(Path.Combine(s.Responses("ab"), stims[2].Replace(".wav", "_ab2.wav"))));
+				// Stop All between trials: the next trial is still recorded.
+				Ui.Click(s.Main, "btnSOS");
+				Ui.Click(s.Main, "btnContinue");
+				Assert.True(File.Exists(Path.Combine(s.Responses("ab"), stims[2].Replace(".wav", "_ab3.wav"))));
 			}
 		}
 

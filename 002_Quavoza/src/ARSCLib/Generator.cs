@@ -87,9 +87,10 @@ namespace Quavoza.ARSCLib
         public bool WaveFile(string Path, out MemoryStream ms)
 		{
 			ms = new MemoryStream();
+            FileStream fs = null;
             try
             {
-                FileStream fs = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.None);
+                fs = new FileStream(Path, FileMode.Open, FileAccess.Read, FileShare.None);
                 BinaryReader rdr = new BinaryReader(fs);
                 if (rdr == null)
                 {
@@ -123,6 +124,7 @@ namespace Quavoza.ARSCLib
             }
             catch (System.Exception er)
             {
+                if (fs != null) fs.Close();
                 MessageBox.Show("Unable to access wave file: " + Path + "  " + er.Message);
                 return false;
             }
@@ -192,7 +194,7 @@ namespace Quavoza.ARSCLib
 
 		/// <summary>
 		/// Samples are copied at the file's own rate, with no repetition as in Read16. Exceptions
-		/// are swallowed, so a failure leaves whatever was written so far.
+		/// are passed on, so WaveFile reports the failure and returns false.
 		/// </summary>
 		private void Read24(Wave.WAVEFORMATEX wfmt,BinaryReader rdr,MemoryStream ms)
 		{
@@ -295,14 +297,16 @@ namespace Quavoza.ARSCLib
                 ms.Seek(0, SeekOrigin.End);
                 ms.Write(msTemp.ToArray(), 0, (int)msTemp.Length);
             }
-            catch (Exception er)
+            catch (Exception)
             {
+                throw;
             }
 		}
 
 		/// <summary>
 		/// Float data (WAVE_FORMAT_IEEE_FLOAT) is scaled from the range -1..1 to Max32. Integer
-		/// data is copied unchanged. No rate conversion is done. Exceptions are swallowed.
+		/// data is copied unchanged. No rate conversion is done. Exceptions are passed on, as in
+		/// Read24.
 		/// </summary>
 		private void Read32(Wave.WAVEFORMATEX wfmt,BinaryReader rdr,MemoryStream ms)
 		{
@@ -322,7 +326,7 @@ namespace Quavoza.ARSCLib
                         if (wfmt.wFormatTag == Wave.WAVE_FORMAT_IEEE_FLOAT)
                         {
                             sngval = rdr.ReadSingle();
-                            y = (int)(2147483647.0f * sngval);
+                            y = (int)(2147483647.0 * sngval);
                         }
                         else
                             y = rdr.ReadInt32();
@@ -332,12 +336,12 @@ namespace Quavoza.ARSCLib
                 }
                 else if (wfmt.nChannels == 2)
                 {
-                    for (int i = 8; i < wfmt.dataLength; i += wfmt.nBlockAlign)
+                    for (int i = 0; i < wfmt.dataLength; i += wfmt.nBlockAlign)
                     {
                         if (wfmt.wFormatTag == Wave.WAVE_FORMAT_IEEE_FLOAT)
                         {
                             sngval = rdr.ReadSingle();
-                            y = (int)(2147483647.0f * sngval);
+                            y = (int)(2147483647.0 * sngval);
                         }
                         else
                             y = rdr.ReadInt32();
@@ -350,7 +354,7 @@ namespace Quavoza.ARSCLib
                         if (wfmt.wFormatTag == Wave.WAVE_FORMAT_IEEE_FLOAT)
                         {
                             sngval2 = rdr.ReadSingle();
-                            output = (int)(2147483647.0f * sngval2);
+                            output = (int)(2147483647.0 * sngval2);
                         }
                         else
                             output = rdr.ReadInt32();
@@ -364,8 +368,9 @@ namespace Quavoza.ARSCLib
                 ms.Seek(0, SeekOrigin.End);
                 ms.Write(msTemp.ToArray(), 0, (int)msTemp.Length);
             }
-            catch (Exception er)
+            catch (Exception)
             {
+                throw;
             }
 		}
 
@@ -442,7 +447,7 @@ namespace Quavoza.ARSCLib
 			int output;
 			// The sample count comes from the left stream only. The right stream must be at least
 			// as long.
-			int Len = (int)(msLeft.Length / 4)-1;
+			int Len = (int)(msLeft.Length / 4);
 			float f32,f32_2;
 			for(int i=0;i<Len;i++)
 			{
@@ -504,7 +509,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('a');
 			wrtr.Write((int)dLen);
 			int output,output2;
-			int Len = (int)(msLeft.Length / 4)-1;
+			int Len = (int)(msLeft.Length / 4);
 			for(int i=0;i<Len;i++)
 			{
 				output = readL.ReadInt32();
@@ -518,10 +523,8 @@ namespace Quavoza.ARSCLib
 				wrtr.Write(output2);
 				fs.Position -= 1;
 			}
-			// After the last back-up, the position sits on the leftover high byte. These three
-			// zero bytes overwrite it and pad the end.
-			wrtr.Write('\0');
-			wrtr.Write((short)0);
+			// After the last back-up, the position sits on the leftover high byte, which is cut off.
+			fs.SetLength(fs.Position);
 			fs.Flush();
 			fs.Close();
 			msLeft.Seek(0,SeekOrigin.Begin);
@@ -582,9 +585,6 @@ namespace Quavoza.ARSCLib
 				wrtr.Write(Convert32To16(y));
 				wrtr.Write(Convert32To16(output));
 			}
-			// Three zero bytes follow the sample data, after the length given in the data chunk.
-			wrtr.Write('\0');
-			wrtr.Write((short)0);
 			fs.Flush();
 			fs.Close();
 			msLeft.Seek(0,SeekOrigin.Begin);
@@ -636,7 +636,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('t');
 			wrtr.Write('a');
 			wrtr.Write((int)dLen);
-			int Len = (int)(ms.Length / 4)-1;
+			int Len = (int)(ms.Length / 4);
 			MemoryStream msTemp = new MemoryStream(Len);
 			BinaryWriter bwTemp = new BinaryWriter(msTemp);
 			for(int i=0;i<Len;i++)
@@ -653,8 +653,6 @@ namespace Quavoza.ARSCLib
 			msTemp.Close();
 			bwTemp.Close();
 
-			wrtr.Write('\0');
-			wrtr.Write((short)0);
 			fs.Flush();
 			fs.Close();
 			ms.Seek(0,SeekOrigin.Begin);
@@ -717,8 +715,6 @@ namespace Quavoza.ARSCLib
 			msTemp.Close();
 			bwTemp.Close();
 
-			wrtr.Write('\0');
-			wrtr.Write((short)0);
 			fs.Flush();
 			fs.Close();
 			ms.Seek(0,SeekOrigin.Begin);
@@ -802,7 +798,7 @@ namespace Quavoza.ARSCLib
                 i++;
             }
             ms.Seek(0,SeekOrigin.Begin);
-            // If every sample is zero, dCounter is 0 and this divides 0 by 0.
+            // If every sample is zero, dCounter is 0 and this divides 0 by 0, so the gain below is 0.
             Sum_x = tempSum/dCounter;
             xx = Math.Sqrt(Sum_x);
 
@@ -811,7 +807,7 @@ namespace Quavoza.ARSCLib
             MemoryStream ms2 = new MemoryStream((int)ms.Length);
             BinaryWriter writer = new BinaryWriter(ms2);
             // A gain above 1 can push samples past Int32 range before the cast below.
-            double newLevel = (double)Level/xx;
+            double newLevel = xx > 0 ? (double)Level/xx : 0;
             for(i=0;i<((ms.Length)/4);i++)
             {
                 n2 = rdr.ReadInt32();
@@ -824,8 +820,7 @@ namespace Quavoza.ARSCLib
         }
         /// <summary>
         /// Returns a new stream scaled so that the largest absolute sample equals Level, and leaves
-        /// the input rewound. An all-zero input leaves max at 0, making the gain a division by
-        /// zero.
+        /// the input rewound. An all-zero input leaves max at 0 and stays silent.
         /// </summary>
         public MemoryStream SetPeakLevel(MemoryStream ms,int Level)
         {
@@ -855,7 +850,7 @@ namespace Quavoza.ARSCLib
             int n2=0;
             MemoryStream ms2 = new MemoryStream((int)ms.Length);
             BinaryWriter writer = new BinaryWriter(ms2);
-            double newLevel = (double)Level/max;
+            double newLevel = max > 0 ? (double)Level/max : 0;
             for(i=0;i<((ms.Length)/4);i++)
             {
                 n2 = rdr.ReadInt32();

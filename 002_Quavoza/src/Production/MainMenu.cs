@@ -1022,14 +1022,17 @@ namespace Quavoza.Production
 					line = sr.ReadLine();
 				}
 
-				bool bGamesValid = ValidateGames();
-
 				sr.Close();
+
+				bool bGamesValid = ValidateGames();
+				if(!bGamesValid)
+					def.bGames = false;
 
 				// The script engine is created only when the definition names an m-file. mat stays
 				// null otherwise, and DoMatLab must not be reached without it.
 				if(def.mfile.Length > 0)
 				{
+					if(mat != null) mat.Close();
 					mat = new EngMATLib.EngMATAccess(4*1024);
 					statusBarMFile.Text = "MFile: " + def.mfile;
 				}
@@ -1428,6 +1431,7 @@ namespace Quavoza.Production
 		/// </summary>
 		private void Run()
 		{
+			bSOS = false;
 			btnRepeat.Enabled = false;
 			btnContinue.Enabled = false;
             btnCorrect.Enabled = false;
@@ -1580,7 +1584,7 @@ namespace Quavoza.Production
 			Play(ref msStim); 
 
 			// bSOS is set by the Stop All handler, which can run while Play or Record is in
-			// progress. It is cleared at the end of this method.
+			// progress. It is cleared at the start and at the end of this method.
 			if(!bSOS)	//Skipped if the user pressed the "Stop All" button
 			{
 				bool bStopped = false;
@@ -1859,8 +1863,8 @@ namespace Quavoza.Production
 			catch(Exception e)
 			{	
 				MessageBox.Show("Record error: " + e.Message);
-				msLeft = null;
-				msRight = null;
+				msLeft = new MemoryStream();
+				msRight = new MemoryStream();
 			}
 
 			btnStop.Enabled = false;
