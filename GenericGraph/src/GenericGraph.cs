@@ -135,7 +135,6 @@ namespace GenericGraph
 			negative=false;
 			try
 			{
-				IntPtr myhandle;
 				// If we don't have a primary surface, return
 				if (null==primary)return;
 				// Uses the size from SetSize. Without that call the rectangle is empty.
@@ -148,11 +147,9 @@ namespace GenericGraph
 				font2=new Font("Arial",panel.Height/20, FontStyle.Bold);
 				if (description!=null)
 				{
-					myhandle = ToHfont(font);
-					offscreen.FontHandle = myhandle;
+					offscreen.FontHandle = ToHfont(font);
 					offscreen.ColorFill(BackgroundColor);
-					myhandle = ToHfont(font);
-					offscreen.FontHandle = myhandle;
+					offscreen.FontHandle = ToHfont(font);
 					offscreen.ForeColor = ForeColor;
 					// Draw the title and xlabel
 					offscreen.DrawText(panel.Width/2-10,10,
@@ -188,8 +185,7 @@ namespace GenericGraph
 		// y-values for each
 		private void DrawXGraph()
 		{
-			IntPtr myhandle = ToHfont(font);
-			offscreen.FontHandle = myhandle;
+			offscreen.FontHandle = ToHfont(font);
 			int maxx = FindMaxX();
 			double heightpp=0;
 			// Scale the number of pixels to mulitply y-val by, in order to
@@ -203,9 +199,9 @@ namespace GenericGraph
 			if (maxy==0)
 				heightpp=0;
 			else if (!negative)
-				heightpp = (panel.Height-40)/(double)maxy;
+				heightpp = (panel.Height-40)/maxy;
 			else
-				heightpp = (panel.Height-40)/(2*(double)maxy);
+				heightpp = (panel.Height-40)/(2*maxy);
 			if (!negative)
 			{
 				// Draw the number on the left
@@ -234,8 +230,8 @@ namespace GenericGraph
 					20,(panel.Height-20)/2);
 			}
 			// Starting points
-			double lastureal=20;
-			double lastuimag=0;
+			double prevX=20;
+			double prevY=0;
 			// Starting point for the ticks
 			int nextb=1000;
 			double pow2=1;
@@ -247,41 +243,40 @@ namespace GenericGraph
 			{
 				// Resetting to 0 makes the check before DrawLine skip the first point of each
 				// line, so a line is never joined to the end of the previous one.
-				lastureal=0;
-				lastuimag=0;
+				prevX=0;
+				prevY=0;
 				nextb=1000;
 				// Starting point at the bottom left
 				lastx=0;
 				// Set the foreground color for this set of points
 				offscreen.ForeColor = gline.ForeColor;
-				foreach (double ureal in gline.listPts)
+				foreach (double point in gline.listPts)
 				{
 					// Not reset per line, so tick and label positions continue counting across all
 					// lines.
 					count++;
 					// Do the points calculation here
-					double uotreal=0,uotimag=0;
+					double y=0;
 
-					double ordinatereal = lastx+20;
+					double x = lastx+20;
 					// Scale the y points by multiplying by the height per point
-					double abscissareal=0, abscissaimag=0;
-					abscissareal = ureal;
+					double value = point;
 					// Values smaller than 0.2 in magnitude are drawn flat on the zero line.
-					if (Math.Abs(abscissareal)<.2)
-						abscissareal=0;
+					if (Math.Abs(value)<.2)
+						value=0;
 					if (!negative)
-						uotreal = panel.Height-20-heightpp*abscissareal;
+						y = panel.Height-20-heightpp*value;
 					else
-						uotreal = (panel.Height-20)/2-heightpp*abscissareal;					
+						y = (panel.Height-20)/2-heightpp*value;					
 					// Draw the line if the points aren't the same as the last time
 					// Used in cases like when there are multiple lines and I switch colors,
 					// and need the points to stop and start again, can cause noise
 
-					// Draw the line; if lastureal is not positive, no point
-					if ((int)lastureal!=(int)ordinatereal || (int)lastuimag!=(int)uotreal)
+					// Draw the line; if prevX is not positive, no point
+					if ((int)prevX!=(int)x || (int)prevY!=(int)y)
 					{
-						if (lastureal>0)
-							offscreen.DrawLine((int)lastureal, (int)lastuimag, (int)ordinatereal, (int)uotreal);
+						if (prevX>0)
+							offscreen.DrawLine((int)prevX, (int)prevY, (int)x, (int)y);
 					}
 					// Count is the number on the axis
 					int drawcount=count;
@@ -295,15 +290,15 @@ namespace GenericGraph
 					{
 						// The grid line is drawn only when more than one line is plotted.
 						if (listLines.Count>1)
-							offscreen.DrawLine((int)(ordinatereal),panel.Height-18,
-								(int)(ordinatereal),0);
+							offscreen.DrawLine((int)(x),panel.Height-18,
+								(int)(x),0);
 						bDrawn=true;
 					}
 					// Draw the count value when it reaches the next mark
 					if (drawcount>=nextb)
 					{
-						offscreen.DrawLine((int)lastureal,(int)lastuimag,(int)ordinatereal,
-							(int)lastuimag+20);
+						offscreen.DrawLine((int)prevX,(int)prevY,(int)x,
+							(int)prevY+20);
 						if (!bFFT)
 							offscreen.DrawText((int)lastx,panel.Height-15,drawcount.ToString(),false);
 						else
@@ -314,9 +309,9 @@ namespace GenericGraph
 						nextb*=2;
 					}
 					// Next, set new starting points
-					lastureal=ordinatereal;
+					prevX=x;
 					lastx = lastx+distpp;
-					lastuimag=uotreal;
+					prevY=y;
 				}
 			}
 		}
@@ -363,10 +358,9 @@ namespace GenericGraph
 		{
 			double max=0;
 			int count=0;
-			int i=0;
 			foreach (GLine gline in listLines)
 			{
-				foreach (double ureal in gline.listPts)
+				foreach (double value in gline.listPts)
 				{
 					// The count runs across all lines, so only the first 200 points in total are
 					// scanned, not 200 per line. Later points can go beyond the chosen scale.
@@ -374,12 +368,9 @@ namespace GenericGraph
 					// Only 200 points for now
 					if (count<=200)
 					{
-						if (Math.Abs(ureal)>max)
-						{
-							max = Math.Abs(ureal);
-							i = count;
-						}
-						if (ureal < 0)
+						if (Math.Abs(value)>max)
+							max = Math.Abs(value);
+						if (value < 0)
 							negative=true;
 					}
 				}
