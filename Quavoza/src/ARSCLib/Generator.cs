@@ -101,8 +101,6 @@ namespace Quavoza.ARSCLib
                 fmt.SeekTo(fs);
                 fmt.Read(rdr);
 
-                uint datasize = (uint)(rdr.BaseStream.Length - 44);
-
                 if (fmt.wBitsPerSample == 16)
                 {
                     this.Read16(fmt, rdr, ms);
@@ -326,7 +324,7 @@ namespace Quavoza.ARSCLib
                         if (wfmt.wFormatTag == Wave.WAVE_FORMAT_IEEE_FLOAT)
                         {
                             sngval = rdr.ReadSingle();
-                            y = (int)(2147483647.0 * sngval);
+                            y = (int)((double)Max32 * sngval);
                         }
                         else
                             y = rdr.ReadInt32();
@@ -341,7 +339,7 @@ namespace Quavoza.ARSCLib
                         if (wfmt.wFormatTag == Wave.WAVE_FORMAT_IEEE_FLOAT)
                         {
                             sngval = rdr.ReadSingle();
-                            y = (int)(2147483647.0 * sngval);
+                            y = (int)((double)Max32 * sngval);
                         }
                         else
                             y = rdr.ReadInt32();
@@ -354,7 +352,7 @@ namespace Quavoza.ARSCLib
                         if (wfmt.wFormatTag == Wave.WAVE_FORMAT_IEEE_FLOAT)
                         {
                             sngval2 = rdr.ReadSingle();
-                            output = (int)(2147483647.0 * sngval2);
+                            output = (int)((double)Max32 * sngval2);
                         }
                         else
                             output = rdr.ReadInt32();
@@ -424,15 +422,15 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('m');
 			wrtr.Write('t');
 			wrtr.Write(' ');
-			wrtr.Write((int)16);
+			wrtr.Write(16);
 			Wave.WAVEFORMATEX fmt = new Wave.WAVEFORMATEX();
 			fmt.nSamplesPerSec = (uint)SampleRate;
 			fmt.wBitsPerSample = 32;
 			fmt.nChannels = 2;
 			fmt.nBlockAlign = (ushort)(2 * fmt.wBitsPerSample / 8);
 			fmt.nAvgBytesPerSec = fmt.nBlockAlign * fmt.nSamplesPerSec;
-			// Format tag 3 marks IEEE float samples, matching the Single values written below.
-			fmt.wFormatTag = 3;
+			// The IEEE float format tag, matching the Single values written below.
+			fmt.wFormatTag = Wave.WAVE_FORMAT_IEEE_FLOAT;
 			wrtr.Write(fmt.wFormatTag);
 			wrtr.Write(fmt.nChannels);
 			wrtr.Write(fmt.nSamplesPerSec);
@@ -479,8 +477,8 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('I');
 			wrtr.Write('F');
 			wrtr.Write('F');
-			int han = 36 + (int)dLen;
-			wrtr.Write(han);
+			int riffSize = 36 + (int)dLen;
+			wrtr.Write(riffSize);
 			wrtr.Write('W');
 			wrtr.Write('A');
 			wrtr.Write('V');
@@ -489,7 +487,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('m');
 			wrtr.Write('t');
 			wrtr.Write(' ');
-			wrtr.Write((int)16);
+			wrtr.Write(16);
 			Wave.WAVEFORMATEX fmt = new Wave.WAVEFORMATEX();
 			fmt.nSamplesPerSec = (uint)SampleRate;
 			fmt.wBitsPerSample = 24;
@@ -557,7 +555,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('m');
 			wrtr.Write('t');
 			wrtr.Write(' ');
-			wrtr.Write((int)16);
+			wrtr.Write(16);
 			Wave.WAVEFORMATEX fmt = new Wave.WAVEFORMATEX();
 			fmt.nSamplesPerSec = (uint)SampleRate;
 			fmt.wBitsPerSample = 16;
@@ -617,7 +615,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('m');
 			wrtr.Write('t');
 			wrtr.Write(' ');
-			wrtr.Write((int)16);
+			wrtr.Write(16);
 			Wave.WAVEFORMATEX fmt = new Wave.WAVEFORMATEX();
 			fmt.nSamplesPerSec = (uint)SampleRate;
 			fmt.wBitsPerSample = 24;
@@ -683,7 +681,7 @@ namespace Quavoza.ARSCLib
 			wrtr.Write('m');
 			wrtr.Write('t');
 			wrtr.Write(' ');
-			wrtr.Write((int)16);
+			wrtr.Write(16);
 			Wave.WAVEFORMATEX fmt = new Wave.WAVEFORMATEX();
 			fmt.nSamplesPerSec = (uint)SampleRate;
 			fmt.wBitsPerSample = 16;
@@ -722,31 +720,31 @@ namespace Quavoza.ARSCLib
 		private int Convert16To32(short n)
 		{
 			// Full scale maps to full scale: 32767 gives Max32, and 16384 gives about 1073774592.
-			double y = (double)n/32767.0;
-			int num = (int)(y * (double)2147483647);
+			double y = (double)n/Max16;
+			int num = (int)(y * Max32);
 			return num;
 		}
 		private short Convert32To16(int n)
 		{
-			double y = (double)n/(double)Max32;
-			short samp = (short)(y*32767.0);
+			double y = (double)n/Max32;
+			short samp = (short)(y*Max16);
 			return samp;
         }
         private int Convert24To32(int n)
         {
-            double y = (double)n / (double)Max24;
-            int samp = (int)(y * (double)Max32);
+            double y = (double)n / Max24;
+            int samp = (int)(y * Max32);
             return samp;
         }
         private int Convert32To24(int n)
         {
-            double y = (double)n / (double)Max32;
-            int samp = (int)(y * (double)Max24);
+            double y = (double)n / Max32;
+            int samp = (int)(y * Max24);
             return samp;
         }
 		private float Convert32IntTo32IEEE(int n)
 		{
-			float num = (float)((double)n/(double)Max32);
+			float num = (float)((double)n/Max32);
 			return num;
 		}
 		/// <summary>
@@ -754,8 +752,8 @@ namespace Quavoza.ARSCLib
 		/// </summary>
 		private int Convert16To24(short n)
 		{
-			double y = (double)n/32767.0;
-			int num = (int)((y * (double)Max24)/2.0);
+			double y = (double)n/Max16;
+			int num = (int)((y * Max24)/2.0);
 			return num;
 		}
 
@@ -769,10 +767,10 @@ namespace Quavoza.ARSCLib
             BinaryReader rdr = new BinaryReader(ms);
             double n;
             double tempSum = 0.0;
-            double Sum_x = 0.0;
+            double meanSquare = 0.0;
             double dCounter = 0.0;
             double max = 0.0;
-            double xx = 0.0;
+            double rms = 0.0;
             int i = 0;
             
             while(i<((ms.Length)/4))
@@ -799,20 +797,20 @@ namespace Quavoza.ARSCLib
             }
             ms.Seek(0,SeekOrigin.Begin);
             // If every sample is zero, dCounter is 0 and this divides 0 by 0, so the gain below is 0.
-            Sum_x = tempSum/dCounter;
-            xx = Math.Sqrt(Sum_x);
+            meanSquare = tempSum/dCounter;
+            rms = Math.Sqrt(meanSquare);
 
             i=0;
             int n2=0;
             MemoryStream ms2 = new MemoryStream((int)ms.Length);
             BinaryWriter writer = new BinaryWriter(ms2);
             // A gain above 1 can push samples past Int32 range before the cast below.
-            double newLevel = xx > 0 ? (double)Level/xx : 0;
+            double gain = rms > 0 ? Level/rms : 0;
             for(i=0;i<((ms.Length)/4);i++)
             {
                 n2 = rdr.ReadInt32();
 
-                n2 = (int)(n2 * newLevel);
+                n2 = (int)(n2 * gain);
                 writer.Write(n2);
             }
             ms2.Seek(0,SeekOrigin.Begin);
@@ -850,11 +848,11 @@ namespace Quavoza.ARSCLib
             int n2=0;
             MemoryStream ms2 = new MemoryStream((int)ms.Length);
             BinaryWriter writer = new BinaryWriter(ms2);
-            double newLevel = max > 0 ? (double)Level/max : 0;
+            double gain = max > 0 ? Level/max : 0;
             for(i=0;i<((ms.Length)/4);i++)
             {
                 n2 = rdr.ReadInt32();
-                n2 = (int)(n2 * newLevel);
+                n2 = (int)(n2 * gain);
                 writer.Write(n2);
             }
             ms2.Seek(0,SeekOrigin.Begin);
