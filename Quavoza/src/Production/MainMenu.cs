@@ -122,8 +122,7 @@ namespace Quavoza.Production
 
 			//This sets the priority of the Production class to the highest
 			//because there is speed-critical code here.
-			System.Threading.Thread t = System.Threading.Thread.CurrentThread;
-			t.Priority = System.Threading.ThreadPriority.Highest;
+			System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Highest;
 			
 			MaxLevel = int.MaxValue;
 
@@ -1721,9 +1720,7 @@ namespace Quavoza.Production
 			// Single quotes in the path are doubled so the path stays one quoted string argument
 			// inside the script call. For example, "O'Neil.wav" becomes 'O''Neil.wav'.
 			string cmd = string.Format("{1}('{0}')", f.FullName.Replace("'", "''"), def.mfile);
-			bool ret = mat.Evaluate(cmd);
-
-			return ret;
+			return mat.Evaluate(cmd);
 		}//End Function DoMatLab()
 
 		/// <summary>
@@ -1837,10 +1834,10 @@ namespace Quavoza.Production
 		private void Play(ref MemoryStream ms)
 		{
 			//Device #1, Left Channel Only
-			int[] mask = {(int)(ms.Length/2)/4, 0};
+			int[] size = {(int)(ms.Length/2)/4, 0};
 			try
 			{
-				sc.PlayMemoryStream(ms, mask, 1);
+				sc.PlayMemoryStream(ms, size, 1);
 			}
 			catch(Exception e)
 			{
@@ -1881,9 +1878,8 @@ namespace Quavoza.Production
 		/// </summary>
 		private void Display(MemoryStream l, MemoryStream r)
 		{
-			int mx = Int32.MaxValue;
 			// Samples are scaled so that full-scale Int32 maps to 10 V.
-			double mult = 10.0/mx;
+			double mult = 10.0/Int32.MaxValue;
 
 			graphL.ClearPtList();
 			graphL.AddLine(Color.Blue);
