@@ -39,9 +39,9 @@ namespace Quavoza.Tests
 			Timer stop = new Timer();
 			stop.Interval = 250;
 			stop.Tick += delegate { stop.Stop(); sc.StopRecord(); };
+			Stopwatch watch = Stopwatch.StartNew();
 			stop.Start();
 			MemoryStream l, r;
-			Stopwatch watch = Stopwatch.StartNew();
 			sc.Record(out l, out r, 3000);
 			sc.CloseSoundCard();
 			Assert.InRange(watch.ElapsedMilliseconds, 100, 1000);
